@@ -32,9 +32,9 @@ public class AppLogService
         }
 
         // A running sync may still be writing the file.
-        using var stream = new FileStream(
-            Path.Combine(_logFolder, last.Date, last.Name), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-        return new StreamReader(stream).ReadToEnd();
+        using var reader = new StreamReader(new FileStream(
+            Path.Combine(_logFolder, last.Date, last.Name), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+        return reader.ReadToEnd();
     }
 
     public LogFolderStats GetLogFolderStats()
